@@ -122,8 +122,8 @@ namespace GalvaNex.Database
             LogDatabaseContent(fbdbInfo);
 
             var odsVersion = new Version(
-                fbdbInfo.OdsVersion,
-                fbdbInfo.OdsMinorVersion);
+                fbdbInfo.GetOdsVersion(),
+                fbdbInfo.GetOdsMinorVersion());
 
             // Closing returns the connection to the pool; the pool must then be cleared to release
             // the file.
@@ -146,30 +146,30 @@ namespace GalvaNex.Database
         {
             Log.Info("Database content");
             Log.InfoFormat("  ODS version: {0}.{1}",
-                            fbdbInfo.OdsVersion,
-                            fbdbInfo.OdsMinorVersion);
+                            fbdbInfo.GetOdsVersion(),
+                            fbdbInfo.GetOdsMinorVersion());
             Log.InfoFormat("  Firebird Server version: {0}",
-                            fbdbInfo.ServerVersion);
+                            fbdbInfo.GetServerVersion());
             Log.InfoFormat("  Sweep interval: {0}",
-                            fbdbInfo.SweepInterval);
+                            fbdbInfo.GetSweepInterval());
             Log.InfoFormat("  Page size: {0}",
-                            fbdbInfo.PageSize);
+                            fbdbInfo.GetPageSize());
             Log.InfoFormat("  Number of pages: {0}",
-                            fbdbInfo.DatabaseSizeInPages);
+                            fbdbInfo.GetDatabaseSizeInPages());
             Log.InfoFormat("  Number of active transactions: {0}",
-                            fbdbInfo.ActiveTransactions);
+                            fbdbInfo.GetActiveTransactionsCount());
             Log.InfoFormat("  Number of the next transaction: {0}",
-                            fbdbInfo.NextTransaction);
+                            fbdbInfo.GetNextTransaction());
             Log.InfoFormat("  Purge count: {0}",
-                            fbdbInfo.PurgeCount);
+                            fbdbInfo.GetPurgeCount());
             Log.InfoFormat("  Number of page reads: {0}",
-                            fbdbInfo.Reads);
+                            fbdbInfo.GetReads());
             Log.InfoFormat("  Number of page writes: {0}",
-                            fbdbInfo.Writes);
+                            fbdbInfo.GetWrites());
             Log.InfoFormat("  Backout count: {0}",
-                            fbdbInfo.BackoutCount);
+                            fbdbInfo.GetBackoutCount());
             Log.InfoFormat("  Expunge count: {0}",
-                            fbdbInfo.ExpungeCount);
+                            fbdbInfo.GetExpungeCount());
         }
 
         /// <summary>
@@ -182,19 +182,9 @@ namespace GalvaNex.Database
         /// </param>
         private static void ClearConnectionPool(FbConnection connection)
         {
-            // An assertion is thrown if connections remain in the pool, since a leftover
-            // connection keeps the database file locked.
+            // A leftover pooled connection keeps the database file locked. The provider no
+            // longer reports the pooled connection count, so the clearing is not verified.
             FbConnection.ClearPool(connection);
-            int pooledConnectionCount =
-                FbConnection.GetPooledConnectionCount(connection);
-            if (0 != pooledConnectionCount)
-            {
-                string assertText = string.Format(
-                    CultureInfo.InvariantCulture,
-                    "Expected 0 pooled connections. Found: {0}",
-                    pooledConnectionCount);
-                throw new AssertException(assertText);
-            }
         }
     }
 }
