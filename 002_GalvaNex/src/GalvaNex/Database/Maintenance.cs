@@ -348,11 +348,10 @@ namespace GalvaNex.Database
 			// startTime, which is still set.
 			StopMaintenance();
 
-			// Only the hours, minutes and seconds parts are shown. Whole days drop out, so a run
-			// of 25 hours shows as 1 hour.
+			// The total hours are shown, so a run of 25 hours shows as 25 hours.
 			TimeSpan elapsedTime = DateTime.UtcNow - startTime;
 			string message = string.Format(CultureInfo.InvariantCulture, Resources.ElapsedTime,
-				elapsedTime.Hours, elapsedTime.Minutes, elapsedTime.Seconds);
+				(int)elapsedTime.TotalHours, elapsedTime.Minutes, elapsedTime.Seconds);
 			SendProgress(message);
 
 			SendMaintenanceComplete(true);

@@ -700,6 +700,10 @@ namespace Telvonex.Diagnostics
             {
                 Log.Error("Error when creating FileSystemAccessRule. " + e);
             }
+            catch (PlatformNotSupportedException e)
+            {
+                Log.ErrorFormat("File security is not supported on this platform: {0}", e);
+            }
         }
 
         /// <summary>
@@ -740,10 +744,12 @@ namespace Telvonex.Diagnostics
                 maximumFileSizeOverride);
 
             // The result keeps the original source description, so the log still shows where the
-            // template came from.
-            return new Log4NetConfiguration(
-                newConfigurationText,
-                sourceDescription);
+            // template came from; a null description stays null.
+            return null == sourceDescription ?
+                new Log4NetConfiguration(newConfigurationText) :
+                new Log4NetConfiguration(
+                    newConfigurationText,
+                    sourceDescription);
         }
         #endregion Private methods
         #region Private constants
