@@ -21,7 +21,7 @@ namespace Program.Tests
         {
             var startInfo = new ProcessStartInfo("mono")
             {
-                Arguments = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program) + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")),
+                Arguments = "\"" + Path.Combine(Path.GetDirectoryName(typeof(ProcessRunner).Assembly.Location), program) + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")),
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
