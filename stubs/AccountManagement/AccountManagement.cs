@@ -38,7 +38,7 @@ namespace System.DirectoryServices.AccountManagement
                     yield return new UserPrincipal(this)
                     {
                         Name = fields[0],
-                        sid = new SecurityIdentifier("S-1-5-21-0-0-0-" + long.Parse(fields[2], CultureInfo.InvariantCulture)),
+                        Sid = new SecurityIdentifier("S-1-5-21-0-0-0-" + long.Parse(fields[2], CultureInfo.InvariantCulture)),
                     };
                 }
             }
@@ -51,16 +51,11 @@ namespace System.DirectoryServices.AccountManagement
 
     public abstract class Principal : IDisposable
     {
-        internal SecurityIdentifier sid;
-
         internal PrincipalContext Context { get; set; }
 
         public string Name { get; set; }
 
-        public SecurityIdentifier Sid
-        {
-            get { return sid; }
-        }
+        public SecurityIdentifier Sid { get; internal set; }
 
         public void Dispose()
         {
@@ -98,12 +93,11 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         /// <summary>
-        /// Finds every account; a name set on the filter must match.
+        /// Finds every account of the filter's context.
         /// </summary>
         public PrincipalSearchResult<Principal> FindAll()
         {
             return new PrincipalSearchResult<Principal>(queryFilter.Context.ReadAccounts()
-                .Where(user => queryFilter.Name == null || user.Name == queryFilter.Name)
                 .Cast<Principal>().ToList());
         }
 

@@ -1,12 +1,9 @@
 using System;
 using System.Data.Common;
-using System.Globalization;
 using System.IO;
 
 using FirebirdSql.Data.FirebirdClient;
 using FirebirdSql.Data.Services;
-
-using Telvonex.Diagnostics;
 
 using log4net;
 
