@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
+using FirebirdSql.Data.Services;
 using GalvaNex.Database;
 using GalvaNex.Properties;
 using RalnonoDb;
@@ -86,6 +87,21 @@ namespace Program.Tests
 
             Assert.False(succeeded);
             Assert.Equal(new[] { string.Format(Resources.DatabaseNotFound, path), Resources.MaintenanceAborted }, messages);
+        }
+
+        [Fact]
+        public void OperationReportsAnyErrorOfItsActionAsCompletionError()
+        {
+            var operation = new AsyncDatabaseOperation<FbValidation>(new FbValidation(), () => { throw new IOException("disk error"); });
+            var done = new ManualResetEvent(false);
+            Exception error = null;
+            operation.ExecutionCompleted += (s, e) => { error = e.Error; done.Set(); };
+
+            operation.ExecuteAsync();
+
+            Assert.True(done.WaitOne(10000), "operation did not complete");
+            Assert.IsType<IOException>(error);
+            Assert.False(operation.IsBusy);
         }
 
         [Fact]

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 
-using FirebirdSql.Data.FirebirdClient;
 using FirebirdSql.Data.Services;
 
 using log4net;
@@ -70,8 +69,7 @@ namespace GalvaNex.Database
             // attached for the life of the service object.
             this.executeAction = executeAction;
 
-            // Output lines are added to one shared list that is never cleared, so a second run
-            // returns the lines of earlier runs as well.
+            // Output lines are added to one list, which each run clears when it starts.
             firebirdService.ServiceOutput += HandleServiceOutput;
         }
 
@@ -114,6 +112,7 @@ namespace GalvaNex.Database
                         "Previous call to ExecuteAsync has not completed.");
                 }
                 this.isBusy = true;
+                results.Clear();
 
                 // This returns the synchronization context for the current
                 // thread.
@@ -121,8 +120,8 @@ namespace GalvaNex.Database
                     AsyncOperationManager.CreateOperation(null);
             }
 
-            // The work runs on a pool thread; only FbException is caught there, so any other
-            // exception from the action is unhandled on that thread.
+            // The work runs on a pool thread; any exception from the action is caught there and
+            // reported as the completion error.
             ThreadPool.QueueUserWorkItem(param0 => ExecutionImplementation());
         }
 
@@ -151,7 +150,7 @@ namespace GalvaNex.Database
                 // the results.
                 executeAction.Invoke();
             }
-            catch (FbException ex)
+            catch (Exception ex)
             {
                 Log.WarnFormat("Execution error: {0}", ex);
                 PostExecutionCompleted(ex, null);
