@@ -7,6 +7,8 @@ using FirebirdSql.Data.Services;
 
 using log4net;
 
+using Telvonex;
+
 namespace GalvaNex.Database
 {
     /// <summary>
@@ -38,7 +40,7 @@ namespace GalvaNex.Database
         {
             // Example: a 3 GiB database gives 15 minutes minimum, rounded down to 10, and 45
             // minutes maximum, rounded up to 50.
-            const double GigabyteInBytes = 1024.0 * 1024.0 * 1024.0;
+            const double GigabyteInBytes = DataSize.Gigabyte;
 
             // 5 minutes per gigabyte, rounded down to the nearest ten
             double estimatedMinimum = databaseSize / GigabyteInBytes * 5;

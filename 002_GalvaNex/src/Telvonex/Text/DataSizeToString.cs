@@ -53,38 +53,37 @@ namespace Telvonex.Text
         /// </remarks>
         public static string GetByteSizeText(ulong size)
         {
-            // Binary units: 1099511627776 is 1024^4. For example 1610612736 bytes is 1.5 GiB and
-            // is shown as "1.50 GB".
-            if (size >= 1099511627776)
+            // Binary units. For example 1610612736 bytes is 1.5 GiB and is shown as "1.50 GB".
+            if (size >= DataSize.Terabyte)
             {
-                double fSize = size / 1099511627776.0;
+                double fSize = size / (double)DataSize.Terabyte;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} TB",
                     GetFractionString(fSize));
             }
 
-            if (size >= 1073741824)
+            if (size >= DataSize.Gigabyte)
             {
-                double fSize = size / (double)1073741824;
+                double fSize = size / (double)DataSize.Gigabyte;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} GB",
                     GetFractionString(fSize));
             }
 
-            if (size >= 1048576) // 1 MB
+            if (size >= DataSize.Megabyte)
             {
-                double fSize = size / (double)1048576;
+                double fSize = size / (double)DataSize.Megabyte;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} MB",
                     GetFractionString(fSize));
             }
 
-            if (size >= 1024) // 1 kB
+            if (size >= DataSize.Kilobyte)
             {
-                double fSize = size / (double)1024;
+                double fSize = size / (double)DataSize.Kilobyte;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} KB",
@@ -120,36 +119,36 @@ namespace Telvonex.Text
         {
             // Decimal units are used for bits, unlike the 1024-based byte steps, so 1500000 bits
             // is shown as "1.50 Mbit".
-            if (size >= 1000000000000)
+            if (size >= DataSize.Terabit)
             {
-                double fSize = size / 1000000000000.0;
+                double fSize = size / (double)DataSize.Terabit;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} Tbit",
                     GetFractionString(fSize));
             }
 
-            if (size >= 1000000000)
+            if (size >= DataSize.Gigabit)
             {
-                double fSize = size / 1000000000.0;
+                double fSize = size / (double)DataSize.Gigabit;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} Gbit",
                     GetFractionString(fSize));
             }
 
-            if (size >= 1000000) // 1 Mbps
+            if (size >= DataSize.Megabit)
             {
-                double fSize = size / 1000000.0;
+                double fSize = size / (double)DataSize.Megabit;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} Mbit",
                     GetFractionString(fSize));
             }
 
-            if (size >= 1000) // 1 kbps
+            if (size >= DataSize.Kilobit)
             {
-                double fSize = size / 1000.0;
+                double fSize = size / (double)DataSize.Kilobit;
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "{0} Kbit",
