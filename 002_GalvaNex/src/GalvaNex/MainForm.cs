@@ -83,9 +83,9 @@ namespace GalvaNex
             // backup name shown in the warning.
             if (maintenance.IsBusy)
             {
-                string warnigMessage = Resources.MaintenanceProgressWarning.Replace("\\n", "\n");
+                string warningMessage = Resources.MaintenanceProgressWarning.Replace("\\n", "\n");
                 // The warning text must use {0} as the placeholder for the backup file name.
-                string message = string.Format(CultureInfo.InvariantCulture, warnigMessage, maintenance.BackupFileName);
+                string message = string.Format(CultureInfo.InvariantCulture, warningMessage, maintenance.BackupFileName);
 
                 var dialogResult = MessageBox.Show(this, message, Resources.MaintenanceWarningCaption,
                     MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -175,7 +175,7 @@ namespace GalvaNex
             {
                 // The continuation runs on a pool thread, so the control is touched only through
                 // Invoke. It is re-enabled before any outcome is reported.
-                Invoke(new Action(() => { this.panelCommands.Enabled = true; return; }));
+                Invoke(new Action(() => { this.panelCommands.Enabled = true; }));
                 if (tsk.IsFaulted)
                 {
                     // Flatten unwraps nested aggregates, so InnerException is the first underlying

@@ -122,7 +122,7 @@ namespace GalvaNex.Database
 
             // The work runs on a pool thread; any exception from the action is caught there and
             // reported as the completion error.
-            ThreadPool.QueueUserWorkItem(param0 => ExecutionImplementation());
+            ThreadPool.QueueUserWorkItem(state => ExecutionImplementation());
         }
 
         /// <summary>

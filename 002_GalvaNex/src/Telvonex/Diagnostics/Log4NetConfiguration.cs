@@ -326,16 +326,16 @@ namespace Telvonex.Diagnostics
             // GetElementsByTagName searches the whole document, so the log4net element may be
             // nested inside another root such as an application configuration file; only the first
             // match is used.
-            XmlNodeList emptyLog4NetNode =
+            XmlNodeList log4NetNodes =
                 configDocument.GetElementsByTagName("log4net");
-            if (0 == emptyLog4NetNode.Count)
+            if (0 == log4NetNodes.Count)
             {
                 throw new ArgumentException(
                     "The log4net root element is missing.",
                     "xmlConfigurationText");
             }
 
-            return (XmlElement)emptyLog4NetNode[0];
+            return (XmlElement)log4NetNodes[0];
         }
 
         /// <summary>
@@ -661,10 +661,10 @@ namespace Telvonex.Diagnostics
         {
             // Both rules add FullControl to the existing ACL rather than replacing it, so repeated
             // activation only adds duplicate rules.
-            var fileUser = new SecurityIdentifier(
+            var users = new SecurityIdentifier(
                 WellKnownSidType.BuiltinUsersSid,
                 null);
-            var administrator = new SecurityIdentifier(
+            var powerUsers = new SecurityIdentifier(
                 WellKnownSidType.BuiltinPowerUsersSid,
                 null);
 
@@ -676,13 +676,13 @@ namespace Telvonex.Diagnostics
 
                 fileSecurity.AddAccessRule(
                     new FileSystemAccessRule(
-                        fileUser,
+                        users,
                         FileSystemRights.FullControl,
                         AccessControlType.Allow));
 
                 fileSecurity.AddAccessRule(
                     new FileSystemAccessRule(
-                        administrator,
+                        powerUsers,
                         FileSystemRights.FullControl,
                         AccessControlType.Allow));
 

@@ -112,9 +112,9 @@ namespace MigrationUtil.DatabaseHandling
 
             using (var db = new DatabaseConnection(databaseFilePath))
             {
-                var searchCommand = string.Format(CultureInfo.InvariantCulture, UpgradeDomainColumnCommand, EscapeSqlLiteral(domain));
+                var updateCommand = string.Format(CultureInfo.InvariantCulture, UpgradeDomainColumnCommand, EscapeSqlLiteral(domain));
 
-                db.ExecuteNonQuery(searchCommand);
+                db.ExecuteNonQuery(updateCommand);
             }
         }
 
@@ -150,7 +150,7 @@ namespace MigrationUtil.DatabaseHandling
 
 				// A single or empty result needs no merge; the lowest id is kept because the ids
 				// are sorted ascending.
-				if (queryResult != null && queryResult.Count() > 1)
+				if (queryResult != null && queryResult.Count > 1)
 				{
 					int keepId = queryResult[0];
 					queryResult.RemoveAt(0);
