@@ -19,14 +19,11 @@ namespace FirmwareXmlCopier
                 Environment.Exit(2);
             }
 
-            string fileName = args[0];
+            string filePath = args[0];
 
-            if (!File.Exists(fileName))
+            if (!File.Exists(filePath))
             {
-                string e;
-                e = string.Format(CultureInfo.InvariantCulture, "The file {0} could not be found.", fileName);
-
-                DisplayErrorMessage(e);
+                DisplayErrorMessage(string.Format(CultureInfo.InvariantCulture, "The file {0} could not be found.", filePath));
 
                 Environment.Exit(2);
             }
@@ -59,22 +56,22 @@ namespace FirmwareXmlCopier
 
             // Only the file name is kept so that any directory given in the argument is dropped
             // from the destination; a path ending in a separator yields an empty name.
-            string filename = Path.GetFileName(fileName);
+            string fileName = Path.GetFileName(filePath);
 
-            if( String.IsNullOrEmpty (filename))
+            if( String.IsNullOrEmpty (fileName))
             {
-                Console.WriteLine("Aborting since file name was not found" +  fileName);
+                Console.WriteLine("Aborting since file name was not found" +  filePath);
                 Environment.Exit(2);
             }
 
-            string destinationName = Path.Combine(boot, filename);
+            string destinationName = Path.Combine(boot, fileName);
 
-             Console.WriteLine("copying " +  fileName + " -> " + destinationName);
+             Console.WriteLine("copying " +  filePath + " -> " + destinationName);
             try
             {
                 // Overwrite is true, so an existing file of the same name at the drive root is
                 // replaced.
-                File.Copy(fileName, destinationName, true);
+                File.Copy(filePath, destinationName, true);
             }
             catch (Exception ex)
             {
@@ -82,7 +79,7 @@ namespace FirmwareXmlCopier
                 Environment.Exit(2);
             }
 
-         Console.WriteLine("copied " +  fileName + " -> " + destinationName);
+         Console.WriteLine("copied " +  filePath + " -> " + destinationName);
          Environment.Exit(0);
         }
         private static void DisplayErrorMessage(string errorMessage)

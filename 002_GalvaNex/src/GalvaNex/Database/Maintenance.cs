@@ -6,7 +6,6 @@ using FirebirdSql.Data.Services;
 using System.Collections.Generic;
 using System.Globalization;
 using GalvaNex.IO;
-using GalvaNex.Database;
 using GalvaNex.Properties;
 using Telvonex.Text;
 using log4net;
@@ -462,7 +461,7 @@ namespace GalvaNex.Database
 
 		private void SendMaintenanceComplete(bool succeeded)
 		{
-			MaintenanceCompleted(this, (new MaintenanceEventArgs(succeeded)));
+			MaintenanceCompleted(this, new MaintenanceEventArgs(succeeded));
 		}
 	}
 }
